@@ -1,0 +1,15 @@
+/*
+ * Decimal from "D" or "DEC" and hexadecimal from "H" or "HEX", in any letter case.
+ */
+using System;
+
+namespace CCIParser
+{
+    public enum InputFormat
+    {
+        [Representation("D", "DEC")]
+        Decimal,
+        [Representation("H", "HEX")]
+        Hexadecimal
+    }
+}
