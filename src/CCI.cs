@@ -281,7 +281,7 @@ namespace CCIParser
 
 			cci.Type = transponder.GetEnumAttribute<ChipType>("type", ChipType.MifareClassic1k, "CCI missing 'type' for 'transponder'");
 			cci.MadRules = transponder.GetEnumAttribute<MadRules>("MADrules", MadRules.None);
-			cci.SchemaRevision = transponder.GetStringAttribute("schemaRevision", errorMessageWhenEmpty: "CCI missing 'schemaRevision' for 'transponder'");
+			cci.SchemaRevision = transponder.GetStringAttribute("schemaRevision", exceptionMessage: "CCI missing 'schemaRevision' for 'transponder'");
 			cci.SkipCoding = commission.GetBoolAttribute("skipCoding", false);
 			cci.UidConverterId = commission.GetIntAttribute("uidConverterID");
 			cci.SiteCode = transponder.GetIntAttribute("SiteCode");
@@ -297,7 +297,7 @@ namespace CCIParser
 
 				foreach (XmlNode fixSector in sectors.GetChildNodesByTagName("fixSector"))
 				{
-					int number = fixSector.GetIntAttribute("number", errorMessageWhenEmpty: "CCI missing 'number' for 'fixSector'");
+					int number = fixSector.GetIntAttribute("number", exceptionMessage: "CCI missing 'number' for 'fixSector'");
 					XmlNode sector = fixSector.GetFirstChildNodeByTagName("sector", "CCI missing 'sector' for 'fixedSector'");
 
 					cci.Sectors[number] = Sector.LoadFromXmlNode(sector);
@@ -306,8 +306,8 @@ namespace CCIParser
 				if (cci.Type == ChipType.MifarePlus2k ||
 					cci.Type == ChipType.MifarePlus4k)
 				{
-					cci.MasterKey = transponder.GetStringAttribute("masterKey", errorMessageWhenEmpty: "CCI missing 'masterKey' for 'transponder'");
-					cci.ConfigurationKey = transponder.GetStringAttribute("configurationKey", errorMessageWhenEmpty: "CCI missing 'configurationKey' for 'transponder'");
+					cci.MasterKey = transponder.GetStringAttribute("masterKey", exceptionMessage: "CCI missing 'masterKey' for 'transponder'");
+					cci.ConfigurationKey = transponder.GetStringAttribute("configurationKey", exceptionMessage: "CCI missing 'configurationKey' for 'transponder'");
 					cci.Level2SwitchKey = transponder.GetStringAttribute("level2SwitchKey", "00000000000000000000000000000000");
 					cci.Level3SwitchKey = transponder.GetStringAttribute("level3SwitchKey", "00000000000000000000000000000000");
 				}

@@ -39,6 +39,13 @@ namespace CCIParser
 
 		public string Comment { get; set; }
 
+		static DataField()
+		{
+			// Code page 1252, the encoding fallback below, is served only once its provider is
+			// registered.
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
+
         public void SaveToXml(XmlWriter xml, bool desfireFormat = false)
         {
             xml.WriteStartElement("data");

@@ -34,7 +34,7 @@ namespace CCIParser
 			DesfireKey key = new DesfireKey();
 
 			key.Type = xmlNode.GetEnumAttribute<EncryptionType>("type", EncryptionType.None, "CCI missing or invalid 'type' for 'key'");
-			key.KeyValue = xmlNode.GetStringAttribute("key", errorMessageWhenEmpty: "CCI missing or invalid 'key' for 'key'");
+			key.KeyValue = xmlNode.GetStringAttribute("key", exceptionMessage: "CCI missing or invalid 'key' for 'key'");
 			key.ByteOrder = xmlNode.GetEnumAttribute<ByteOrder>("byteOrder", ByteOrder.LeastSignificantByteFirst);
 			key.Version = xmlNode.GetIntAttribute("version", 0);
 
