@@ -131,13 +131,13 @@ namespace CCIParser
 			xml.WriteStartDocument();
 
 			xml.WriteStartElement("commission");
+			xml.WriteAttributeString("skipCoding", this.SkipCoding.ToString());
+			xml.WriteAttributeString("uidConverterID", this.UidConverterId.ToString());
 
 			xml.WriteStartElement("transponder");
 			xml.WriteAttributeString("cardSerialNumberOrder", RepresentationAttribute.GetRepresentations(CardSerialNumberOrder).FirstOrDefault());
 			xml.WriteAttributeString("type", RepresentationAttribute.GetRepresentations(this.Type).FirstOrDefault());
 			xml.WriteAttributeString("schemaRevision", this.SchemaRevision);
-			xml.WriteAttributeString("skipCoding", this.SkipCoding.ToString());
-			xml.WriteAttributeString("uidConverterID", this.UidConverterId.ToString());
 			xml.WriteAttributeString("SiteCode", this.SiteCode.ToString());
 
 			if (this.Type == ChipType.MifareClassic1k ||
