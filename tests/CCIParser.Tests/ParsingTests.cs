@@ -70,25 +70,17 @@ namespace CCIParser.Tests
             Assert.Null(node.GetFirstChildNodeByTagName("S"));
         }
 
-        [Theory]
-        [InlineData("bool", "badBool")]
-        [InlineData("int", "hex")]
-        [InlineData("char", "empty")]
-        [InlineData("enum", "bad")]
-        [InlineData("child", "none")]
-        public void TypedReadersThrowTheGivenMessageWhenMissingOrInvalid(string reader, string name)
+        [Fact]
+        public void TypedReadersThrowTheGivenMessageWhenMissingOrInvalid()
         {
             var node = Samples.Element("<e badBool='1' hex='0x10' empty='' bad='x'/>");
-            Action read = reader switch
-            {
-                "bool" => () => node.GetBoolAttribute(name, exceptionMessage: "m"),
-                "int" => () => node.GetIntAttribute(name, exceptionMessage: "m"),
-                "char" => () => node.GetCharAttribute(name, exceptionMessage: "m"),
-                "enum" => () => node.GetEnumAttribute<DataFormat>(name, exceptionMessage: "m"),
-                _ => () => node.GetFirstChildNodeByTagName(name, "m"),
-            };
 
-            Assert.Equal("m", Assert.Throws<Exception>(read).Message);
+            Assert.Equal("b", Assert.Throws<Exception>(() => node.GetBoolAttribute("badBool", exceptionMessage: "b")).Message);
+            Assert.Equal("i", Assert.Throws<Exception>(() => node.GetIntAttribute("hex", exceptionMessage: "i")).Message);
+            Assert.Equal("c", Assert.Throws<Exception>(() => node.GetCharAttribute("empty", exceptionMessage: "c")).Message);
+            Assert.Equal("e", Assert.Throws<Exception>(() => node.GetEnumAttribute<DataFormat>("bad", exceptionMessage: "e")).Message);
+            Assert.Equal("s", Assert.Throws<Exception>(() => node.GetStringAttribute("none", exceptionMessage: "s")).Message);
+            Assert.Equal("n", Assert.Throws<Exception>(() => node.GetFirstChildNodeByTagName("none", "n")).Message);
         }
     }
 }

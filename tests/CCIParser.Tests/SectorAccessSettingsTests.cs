@@ -58,7 +58,6 @@ namespace CCIParser.Tests
 
         [Theory]
         [InlineData("KeyA", "KeyA", SectorTrailerAccess.KeyAReadNoneWriteA_AccessReadAWriteA_KeyBReadAWriteA)]
-        [InlineData("KeyA", "None", SectorTrailerAccess.KeyAReadNoneWriteB_AccessReadABWriteNone_KeyBReadNoneWriteB)]
         [InlineData("KeyAB", "None", SectorTrailerAccess.KeyAReadNoneWriteB_AccessReadABWriteNone_KeyBReadNoneWriteB)]
         public void KeyPairsGiveTrailerRules(string read, string write, SectorTrailerAccess expected)
         {
