@@ -73,21 +73,13 @@ namespace CCIParser.Tests
 
         [Theory]
         [InlineData("41", 'A')]
-        [InlineData("0x", null)]
-        [InlineData("zz", null)]
-        public void FillCharacterIsHexUnlessOneCharacter(string text, char? expected)
+        [InlineData("0", '0')]
+        public void FillCharacterIsHexUnlessOneCharacter(string text, char expected)
         {
             string xml = "<commission><transponder><sectors><fixSector number='1'><sector><trackdef><track fillcharacter='" + text
                 + "'/></trackdef><dataArea/></sector></fixSector></sectors></transponder></commission>";
 
-            if (expected == null)
-            {
-                Assert.Equal("CCI has invalid 'fillcharacter' for 'track'", Assert.Throws<Exception>(() => MagstripeCCI.LoadFromXmlString(xml)).Message);
-            }
-            else
-            {
-                Assert.Equal(expected, MagstripeCCI.LoadFromXmlString(xml).Tracks.Single().FillCharacter);
-            }
+            Assert.Equal(expected, MagstripeCCI.LoadFromXmlString(xml).Tracks.Single().FillCharacter);
         }
 
         [Theory]
@@ -96,6 +88,8 @@ namespace CCIParser.Tests
         [InlineData("<commission><transponder><sectors><fixSector number='1'><sector><trackdef><track BPI='x'/></trackdef><dataArea/></sector></fixSector></sectors></transponder></commission>", "CCI has invalid 'BPI' for 'track'")]
         [InlineData("<commission><transponder><sectors><fixSector number='1'><sector><trackdef/><dataArea><data/></dataArea></sector></fixSector></sectors></transponder></commission>", "CCI missing 'length' for 'data'")]
         [InlineData("<commission><transponder><sectors><fixSector number='1'><sector><trackdef/><dataArea><data length='1'><combi/></data></dataArea></sector></fixSector></sectors></transponder></commission>", "Missing 'name' for 'combi'")]
+        [InlineData("<commission><transponder><sectors><fixSector number='1'><sector><trackdef><track fillcharacter='0x'/></trackdef><dataArea/></sector></fixSector></sectors></transponder></commission>", "CCI has invalid 'fillcharacter' for 'track'")]
+        [InlineData("<commission><transponder><sectors><fixSector number='1'><sector><trackdef><track fillcharacter='zz'/></trackdef><dataArea/></sector></fixSector></sectors></transponder></commission>", "CCI has invalid 'fillcharacter' for 'track'")]
         [InlineData("<commission><transponder/></commission>", "CCI missing 'sectors'")]
         public void MagstripeMissingPartsAreNamed(string xml, string message)
         {
