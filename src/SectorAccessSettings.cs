@@ -263,8 +263,8 @@ namespace CCIParser
 
 		private static SectorTrailerAccess GetSectorTrailerAccess(SectorKeyName accessReadKey, SectorKeyName accessWriteKey)
 		{
-			// Only four pairs are accepted: A/A, A/None, AB/None and AB/B. A/None and AB/None map
-			// to the same rule, and a pair such as KeyB/KeyB throws.
+			// Only four pairs are accepted: A/A, A/None, AB/None and AB/B; a pair such as KeyB/KeyB
+			// throws.
 			if (accessReadKey == SectorKeyName.KeyA)
 			{
 				if (accessWriteKey == SectorKeyName.KeyA)
@@ -273,7 +273,7 @@ namespace CCIParser
 				}
 				else if (accessWriteKey == SectorKeyName.None)
 				{
-					return SectorTrailerAccess.KeyAReadNoneWriteB_AccessReadABWriteNone_KeyBReadNoneWriteB;
+					return SectorTrailerAccess.KeyAReadNoneWriteA_AccessReadAWriteNone_KeyBReadAWriteA;
 				}
 			}
 			else if (accessReadKey == SectorKeyName.KeyAB)

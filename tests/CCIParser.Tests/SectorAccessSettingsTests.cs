@@ -58,6 +58,7 @@ namespace CCIParser.Tests
 
         [Theory]
         [InlineData("KeyA", "KeyA", SectorTrailerAccess.KeyAReadNoneWriteA_AccessReadAWriteA_KeyBReadAWriteA)]
+        [InlineData("KeyA", "None", SectorTrailerAccess.KeyAReadNoneWriteA_AccessReadAWriteNone_KeyBReadAWriteA)]
         [InlineData("KeyAB", "None", SectorTrailerAccess.KeyAReadNoneWriteB_AccessReadABWriteNone_KeyBReadNoneWriteB)]
         public void KeyPairsGiveTrailerRules(string read, string write, SectorTrailerAccess expected)
         {
