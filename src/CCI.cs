@@ -137,6 +137,7 @@ namespace CCIParser
 			xml.WriteStartElement("transponder");
 			xml.WriteAttributeString("cardSerialNumberOrder", RepresentationAttribute.GetRepresentations(CardSerialNumberOrder).FirstOrDefault());
 			xml.WriteAttributeString("type", RepresentationAttribute.GetRepresentations(this.Type).FirstOrDefault());
+			xml.WriteAttributeString("MADrules", RepresentationAttribute.GetRepresentations(this.MadRules).FirstOrDefault());
 			xml.WriteAttributeString("schemaRevision", this.SchemaRevision);
 			xml.WriteAttributeString("SiteCode", this.SiteCode.ToString());
 
@@ -387,14 +388,14 @@ namespace CCIParser
 		public static CCI LoadFromCCIStream(Stream stream, string userPassword = null)
 		{
 			byte[] header = new byte[4];
-			if (stream.Read(header, 0, header.Length) < header.Length ||
+			if (stream.ReadAtLeast(header, header.Length, false) < header.Length ||
 				!header.SequenceEqual(HEADER))
 			{
 				throw new Exception("Invalid CCI file");
 			}
 
 			byte[] version = new byte[2];
-			if (stream.Read(version, 0, version.Length) < version.Length ||
+			if (stream.ReadAtLeast(version, version.Length, false) < version.Length ||
 				!version.SequenceEqual(VERSION))
 			{
 				throw new Exception("Unsupported CCI version");
@@ -504,7 +505,7 @@ namespace CCIParser
 
 			while (true)
 			{
-				int read = stream.Read(result, result.Length - bufferSize, bufferSize);
+				int read = stream.ReadAtLeast(result.AsSpan(result.Length - bufferSize), bufferSize, false);
 				if (read < bufferSize)
 				{
 					result = result.Take(result.Length - bufferSize + read).ToArray();

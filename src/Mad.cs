@@ -31,6 +31,7 @@ namespace CCIParser
         {
             xml.WriteStartElement("mad");
             xml.WriteAttributeString("isMultiAppCard", IsMultiApplicationsCard.ToString());
+            xml.WriteAttributeString("writeMADTrailer", WriteMadTrailer.ToString());
             xml.WriteStartElement("currentKeys");
 
             // Keys and sectors are written in list order, the same order in which the loader

@@ -27,16 +27,20 @@ namespace CCIParser
             xml.WriteStartElement("currentKeys");
             AccessSettings.SaveToXml(xml);
             xml.WriteEndElement();
-			xml.WriteStartElement("dataArea");
 
-            // All fields of all areas go into a single 'dataArea' element, so two areas with 2 and
-            // 3 fields save as one 'dataArea' of 5 'data' elements and load back as one area.
-            foreach (var dataField in  DataAreas.SelectMany(da => da.DataFields))
+            // Each area is written as its own 'dataArea' element, so it loads back as its own area.
+            foreach (var dataArea in DataAreas)
             {
-                dataField.SaveToXml(xml);
+                xml.WriteStartElement("dataArea");
+
+                foreach (var dataField in dataArea.DataFields)
+                {
+                    dataField.SaveToXml(xml);
+                }
+
+                xml.WriteEndElement();
             }
 
-            xml.WriteEndElement();
             xml.WriteEndElement();
         }
 

@@ -127,12 +127,15 @@ namespace CCIParser.Tests
         }
 
         [Fact]
-        public void SavedXmlKeepsSkipCodingAndUidConverterId()
+        public void SavedXmlKeepsSettingsThatTheSavedValuesDoNotShow()
         {
             CCI cci = CCI.LoadFromXmlString(Encoding.UTF8.GetString(Save(CCI.LoadFromXmlString(Samples.Mifare))));
 
             Assert.True(cci.SkipCoding);
             Assert.Equal(3, cci.UidConverterId);
+            Assert.Equal(MadRules.Free_PublicKeys, cci.MadRules);
+            Assert.True(cci.Mad.WriteMadTrailer);
+            Assert.Equal(new[] { "One", "Two" }, cci.Sectors[2].DataAreas.Select(area => area.DataFields.Single().Name));
         }
 
         [Fact]

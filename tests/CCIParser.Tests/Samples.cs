@@ -23,6 +23,8 @@ namespace CCIParser.Tests
         <sector>
           <blockTypes><block number='0' type='Value'/></blockTypes>
           <currentKeys><currentKey readKey0='KeyAB' writeKey0='KeyB' readKey1='KeyAB' writeKey1='None' readKey2='KeyB' readKey3='KeyAB' writeKey3='KeyB'/></currentKeys>
+          <dataArea><data name='One' length='8'/></dataArea>
+          <dataArea><data name='Two' length='8'/></dataArea>
         </sector>
       </fixSector>
     </sectors>
