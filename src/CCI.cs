@@ -403,15 +403,15 @@ namespace CCIParser
 
 			byte[] encryptedEncryptedDataWithOuterIV = ReadStreamToEnd(stream);
 
-			byte[] encryptedEncryptedData = encryptedEncryptedDataWithOuterIV.Skip(encryptedEncryptedDataWithOuterIV.Length - 16)
+			byte[] outerCipherInitializationVector = encryptedEncryptedDataWithOuterIV.Skip(encryptedEncryptedDataWithOuterIV.Length - 16)
 																			 .ToArray();
 
-			encryptedEncryptedDataWithOuterIV = encryptedEncryptedDataWithOuterIV.Take(encryptedEncryptedDataWithOuterIV.Length - 16)
+			byte[] encryptedEncryptedData = encryptedEncryptedDataWithOuterIV.Take(encryptedEncryptedDataWithOuterIV.Length - 16)
 																				 .ToArray();
 
-			IBufferedCipher decryptCipher = GetAES_CBC_Cipher(false, GetOuterKey(), encryptedEncryptedData);
+			IBufferedCipher decryptCipher = GetAES_CBC_Cipher(false, GetOuterKey(), outerCipherInitializationVector);
 
-			byte[] encryptedData = decryptCipher.DoFinal(encryptedEncryptedDataWithOuterIV);
+			byte[] encryptedData = decryptCipher.DoFinal(encryptedEncryptedData);
 
 			byte[] encryptedFile = encryptedData.Take(encryptedData.Length - 40)
 												.ToArray();
