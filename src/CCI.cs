@@ -230,7 +230,7 @@ namespace CCIParser
 
 				byte[] encryptedFile = userCipher.DoFinal(xmlStream.ToArray());
 
-				byte[] encryptedData = GetBytes(encryptedFile).Concat(GetUserKey(userPassword)).Concat(initializationVector).ToArray();
+				byte[] encryptedData = encryptedFile.Concat(GetUserKey(userPassword)).Concat(initializationVector).ToArray();
 
 				IBufferedCipher encryptCipher = GetAES_CBC_Cipher(true, GetOuterKey(), outerCipherInitializationVector);
 
@@ -387,14 +387,14 @@ namespace CCIParser
 
 		public static CCI LoadFromCCIStream(Stream stream, string userPassword = null)
 		{
-			byte[] header = new byte[4];
+			byte[] header = new byte[HEADER.Length];
 			if (stream.ReadAtLeast(header, header.Length, false) < header.Length ||
 				!header.SequenceEqual(HEADER))
 			{
 				throw new Exception("Invalid CCI file");
 			}
 
-			byte[] version = new byte[2];
+			byte[] version = new byte[VERSION.Length];
 			if (stream.ReadAtLeast(version, version.Length, false) < version.Length ||
 				!version.SequenceEqual(VERSION))
 			{
