@@ -256,10 +256,10 @@ namespace CCIParser
 				}
 			}
 
-			var MM10Node = xmlNode.GetFirstChildNodeByTagName("MM10", null);
-			if (MM10Node != null)
+			var mm10Node = xmlNode.GetFirstChildNodeByTagName("MM10", null);
+			if (mm10Node != null)
 			{
-				application.MM10Data = MM10.LoadFromXmlNode(MM10Node);			
+				application.MM10Data = MM10.LoadFromXmlNode(mm10Node);			
 			}
 
 			return application;

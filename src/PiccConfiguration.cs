@@ -101,8 +101,8 @@ namespace CCIParser
 
 			// The transport key is optional; when the attribute is absent, MagnaCartaTransportKey
 			// stays null.
-			var tempTransportKeyValue = xmlNode.GetStringAttribute("magnaCartaTransportKey", null, null);
-			if (tempTransportKeyValue != null)
+			var transportKeyValue = xmlNode.GetStringAttribute("magnaCartaTransportKey", null, null);
+			if (transportKeyValue != null)
 			{
 				// A missing byte order falls back to least significant byte first.
 				var keyByteOrder = xmlNode.GetEnumAttribute<ByteOrder>("transportKeyByteOrder", ByteOrder.LeastSignificantByteFirst, null);
@@ -112,7 +112,7 @@ namespace CCIParser
 				piccConfig.MagnaCartaTransportKey = new DesfireKey()
 				{
 					Type = piccConfig.CardMasterKey.Type,
-					KeyValue = tempTransportKeyValue,
+					KeyValue = transportKeyValue,
 					ByteOrder = keyByteOrder
 				};
 			}
