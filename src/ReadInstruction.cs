@@ -32,16 +32,11 @@ namespace CCIParser
         {
             // Name, offset, length and format are each read with an error message naming the
             // missing attribute; only the comment is read without one.
-            string readInstructionName = xmlNode.GetStringAttribute("name", null, "CCI missing or invalid 'name' for 'readInstruction'");
-            int readInstructionOffset = xmlNode.GetIntAttribute("offset", 0, "CCI missing or invalid 'offset' for 'readInstruction'");
-            int readInstructionLength = xmlNode.GetIntAttribute("length", 0, "CCI missing or invalid 'length' for 'readInstruction'");
-            DataFormat readInstructionFormat = xmlNode.GetEnumAttribute("format", DataFormat.Unused, "CCI missing or invalid 'format' for 'readInstruction'");
-
             var readInstruction = new ReadInstruction();
-            readInstruction.Name = readInstructionName;
-            readInstruction.Offset = readInstructionOffset;
-            readInstruction.Length = readInstructionLength;
-            readInstruction.Format = readInstructionFormat;
+            readInstruction.Name = xmlNode.GetStringAttribute("name", null, "CCI missing or invalid 'name' for 'readInstruction'");
+            readInstruction.Offset = xmlNode.GetIntAttribute("offset", 0, "CCI missing or invalid 'offset' for 'readInstruction'");
+            readInstruction.Length = xmlNode.GetIntAttribute("length", 0, "CCI missing or invalid 'length' for 'readInstruction'");
+            readInstruction.Format = xmlNode.GetEnumAttribute("format", DataFormat.Unused, "CCI missing or invalid 'format' for 'readInstruction'");
             readInstruction.Comment = xmlNode.GetStringAttribute("comment");
 
             return readInstruction;

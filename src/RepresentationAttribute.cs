@@ -73,9 +73,8 @@ namespace CCIParser
 
         public static TEnum ParseRepresentation<TEnum>(string representation) where TEnum : struct, IConvertible
         {
-            TEnum value = default(TEnum);
-            var success = TryParseRepresentation(representation, out value);
-            if (!success)
+            TEnum value;
+            if (!TryParseRepresentation(representation, out value))
             {
                 throw new FormatException("'" + representation + "' does not represent a valid " + typeof(TEnum).Name);
             }
