@@ -3,8 +3,6 @@
  * "an" gives Alphanumeric and both "ASN" and "ANS" give AlphanumericAndSpecial. Unused has no
  * code, so only its own name parses to it, and it is the zero default.
  */
-using System;
-
 namespace CCIParser
 {
     public enum DataFormat

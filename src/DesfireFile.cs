@@ -8,11 +8,9 @@
  * checks that the declared data fits the type's limits and returns problems as text instead of
  * throwing.
  */
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using System.IO;
 
 namespace CCIParser
 {

@@ -5,7 +5,6 @@
  * check them against the file's record size.
  */
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 
 namespace CCIParser

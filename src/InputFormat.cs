@@ -1,8 +1,6 @@
 /*
  * Decimal from "D" or "DEC" and hexadecimal from "H" or "HEX", in any letter case.
  */
-using System;
-
 namespace CCIParser
 {
     public enum InputFormat

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Xml;
 
 namespace CCIParser

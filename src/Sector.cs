@@ -4,7 +4,6 @@
  * which tells the access-settings loader which of blocks 0 to 2 are data blocks.
  */
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 
 namespace CCIParser
