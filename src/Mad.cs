@@ -44,9 +44,9 @@ namespace CCIParser
             xml.WriteEndElement();
             xml.WriteStartElement("madSectors");
 
-            foreach (var mad in MadSectors)
+            foreach (var madSector in MadSectors)
             {
-                mad.SaveToXml(xml);
+                madSector.SaveToXml(xml);
             }
 
             xml.WriteEndElement();
